@@ -26,7 +26,7 @@ namespace KNmMimenoWCF
 			proveedores = new Dictionary<string, object>();
 			parametros = new Dictionary<string, object[]>();
 			var host = new ServiceHost(typeof(ServidorMimeno));
-			host.AddServiceEndpoint(typeof(IKNmMimenoWCF), new NetTcpBinding(SecurityMode.None),
+			host.AddServiceEndpoint(typeof(IKNmMimenoWCF), new NetTcpBinding(SecurityMode.Transport),
 				"net.tcp://localhost:" + puerto + "/KNmMimenoWCF");
 			host.Closed += (s, e) => bd.Dispose();
 			host.Open();

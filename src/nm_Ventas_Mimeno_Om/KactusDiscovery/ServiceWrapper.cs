@@ -9,7 +9,7 @@ namespace KactusDiscovery
 
 		public ServiceWrapper(string servidor, string servicio)
 		{
-			var fabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+			var fabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport),
 				new EndpointAddress("net.tcp://" + servidor + "/" + servicio));
 			Channel = fabrica.CreateChannel();
 		}
