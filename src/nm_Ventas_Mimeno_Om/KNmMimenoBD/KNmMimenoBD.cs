@@ -10,7 +10,7 @@ namespace KNmMimenoBD
 	[ComVisible(true)]
 	public interface IKNmMimeno
 	{
-		void Set_Appserver(string valueA, string valueB);
+		void Set_Appserver(string servidor, string servicio);
 
 		int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 		int Generic(object pDataIN, out object pDataOUT);
@@ -265,18 +265,18 @@ namespace KNmMimenoBD
 			}
 		}
 
-		string valorA;
-		string valorB;
+		string g_servidor;
+		string g_servicio;
 		object p_data_out;
 		string p_txtError;
 
 		private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
-		public void Set_Appserver(string valueA, string valueB)
+		public void Set_Appserver(string servidor, string servicio)
 		{
-			valorA = valueA;
-			valorB = valueB; 
-			com = new ServiceWrapper<IKNmMimenoWCF>(valueA, valueB).Channel;
+			g_servidor = servidor;
+			g_servicio = servicio;
+			com = new ServiceWrapper<IKNmMimenoWCF>(servidor, servicio).Channel;
 		}
 
 		#region Implementacion de interface IKNmMimeno
@@ -533,7 +533,7 @@ namespace KNmMimenoBD
 
         private void InicializaServer()
 		{
-			Set_Appserver(valorA, valorB);
+			Set_Appserver(g_servidor, g_servicio);
              if (ProgramLogin(g_data_in, out p_data_out, out p_txtError) == 1)
              {
                  throw new COMException(p_txtError);
