@@ -154,7 +154,7 @@ namespace KNmMimenoBD
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + mensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -180,7 +180,7 @@ namespace KNmMimenoBD
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + mensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -206,7 +206,7 @@ namespace KNmMimenoBD
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + mensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -232,7 +232,7 @@ namespace KNmMimenoBD
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + mensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -257,7 +257,7 @@ namespace KNmMimenoBD
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + mensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -270,7 +270,7 @@ namespace KNmMimenoBD
 		object p_data_out;
 		string p_txtError;
 
-		private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+		private string mensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
 		public void Set_Appserver(string servidor, string servicio)
 		{
@@ -343,11 +343,11 @@ namespace KNmMimenoBD
 			}
 			catch (System.ServiceModel.CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + mensajeInactividad);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + mensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -368,11 +368,11 @@ namespace KNmMimenoBD
 			}
 			catch (System.ServiceModel.CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + mensajeInactividad);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + mensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -393,11 +393,11 @@ namespace KNmMimenoBD
 			}
 			catch (System.ServiceModel.CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + mensajeInactividad);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + mensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -421,11 +421,11 @@ namespace KNmMimenoBD
 			}
 			catch (System.ServiceModel.CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + mensajeInactividad);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + mensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -448,11 +448,11 @@ namespace KNmMimenoBD
 			}
 			catch (System.ServiceModel.CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + mensajeInactividad);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + mensajeInactividad);
 			}
 			catch (Exception e)
 			{
@@ -474,11 +474,11 @@ namespace KNmMimenoBD
 			}
 			catch (System.ServiceModel.CommunicationException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + mensajeInactividad);
 			}
 			catch (TimeoutException e)
 			{
-				throw new COMException(e.GetType().FullName + "  " + Message);
+				throw new COMException(e.GetType().FullName + "  " + mensajeInactividad);
 			}
 			catch (Exception e)
 			{
