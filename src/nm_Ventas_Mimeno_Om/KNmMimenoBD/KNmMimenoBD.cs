@@ -288,9 +288,9 @@ namespace KNmMimenoBD
 			{
 				g_data_in = p_data_in;
 				object[] auxEntrada = (object[])p_data_in;
-				object[] auxSalida0;
-				int _result = com.ProgramLogin(auxEntrada, out auxSalida0, out p_txtError);
-				p_data_out = auxSalida0;
+				object[] auxSalida;
+				int _result = com.ProgramLogin(auxEntrada, out auxSalida, out p_txtError);
+				p_data_out = auxSalida;
 				return _result;
 			}
 			catch (System.ServiceModel.FaultException e)
@@ -439,8 +439,7 @@ namespace KNmMimenoBD
 			try
 			{
 				object[] auxEntrada = (object[])pDataIN;
-				int _result = com.GenerarRMT(auxEntrada);
-				return _result;
+				return com.GenerarRMT(auxEntrada);
 			}
 			catch (System.ServiceModel.FaultException e)
 			{
@@ -492,15 +491,9 @@ namespace KNmMimenoBD
             object[] auxEntrada;
             object[] auxSalida;
             int _result;
-            object[] auxEntrada0;
-            object[] auxSalida0;
-            int _result0;
-            object[] auxEntrada1;
-            object[] auxSalida1;
-            int _result1;
             try
             {
-                auxEntrada = (Object[])pDataIN;
+                auxEntrada = (object[])pDataIN;
                 _result = com.EjecutarSQL(auxEntrada, out auxSalida, out pStError);
                 pDataOUT = auxSalida;
                 return _result;
@@ -512,18 +505,18 @@ namespace KNmMimenoBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                auxEntrada0 = (Object[])pDataIN;
-                _result0 = com.EjecutarSQL(auxEntrada0, out auxSalida0, out pStError);
-                pDataOUT = auxSalida0;
-                return _result0;
+                auxEntrada = (object[])pDataIN;
+                _result = com.EjecutarSQL(auxEntrada, out auxSalida, out pStError);
+                pDataOUT = auxSalida;
+                return _result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                auxEntrada1 = (Object[])pDataIN;
-                _result1 = com.EjecutarSQL(auxEntrada1, out auxSalida1, out pStError);
-                pDataOUT = auxSalida1;
-                return _result1;
+                auxEntrada = (object[])pDataIN;
+                _result = com.EjecutarSQL(auxEntrada, out auxSalida, out pStError);
+                pDataOUT = auxSalida;
+                return _result;
             }
             catch (Exception e)
             {
